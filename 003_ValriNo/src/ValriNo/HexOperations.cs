@@ -1,0 +1,39 @@
+using System;
+
+namespace ValriNo
+{
+    /// <summary>
+    /// Decodes percent-escaped text. Both methods assume the input came from a URL or page script.
+    /// </summary>
+    public static class HexOperations
+    {
+        static public bool fromUTF8toString(string hexCode, ref string str)
+        {
+            if (hexCode == null)
+                return false;
+            try
+            {
+                // Unescape runs before '+' becomes a space, so an escaped "%2B" also ends up as a
+                // space.
+                str = Uri.UnescapeDataString(hexCode);
+                str = str.Replace('+', ' ');
+            }
+            catch
+            {
+                // On failure str keeps whatever the caller passed in, and the caller sees false.
+                return false;
+            }
+            return true;
+        }
+
+        public static string FromFacebookString(string str)
+        {
+            var tmp = str.Replace("\\u00", "%");
+            // Decoded twice because the text may be escaped two levels deep. A literal "%25" in
+            // the result would be decoded a second time.
+            tmp = Uri.UnescapeDataString(tmp);
+            tmp = Uri.UnescapeDataString(tmp);
+            return tmp;
+        }
+    }
+}
