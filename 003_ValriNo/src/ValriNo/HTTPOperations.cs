@@ -13,7 +13,8 @@ namespace ValriNo
     /// </summary>
     public class HTTPOperations : IHttpOperations
     {
-        private HTTPOperations() { }
+        // Registers the code pages, such as windows-1251, that a page's charset may name.
+        private HTTPOperations() { Encoding.RegisterProvider(CodePagesEncodingProvider.Instance); }
         static HTTPOperations _instance = new HTTPOperations();
         private static Logger Logger = LogManager.GetCurrentClassLogger();
 

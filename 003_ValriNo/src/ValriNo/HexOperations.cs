@@ -13,10 +13,9 @@ namespace ValriNo
                 return false;
             try
             {
-                // Unescape runs before '+' becomes a space, so an escaped "%2B" also ends up as a
-                // space.
-                str = Uri.UnescapeDataString(hexCode);
-                str = str.Replace('+', ' ');
+                // '+' becomes a space before unescaping, so an escaped "%2B" stays '+'.
+                str = hexCode.Replace('+', ' ');
+                str = Uri.UnescapeDataString(str);
             }
             catch
             {

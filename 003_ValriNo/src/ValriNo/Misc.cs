@@ -409,7 +409,7 @@ namespace ValriNo
 
         /// <summary>
         /// Returns the text between the first startExpr and the next finalExpr, or the rest of the
-        /// string when finalExpr is null. The strict bounds checks mean neither marker can match
+        /// string when finalExpr is null. The strict bounds check means startExpr cannot match
         /// when it sits right at the end.
         /// </summary>
         static public bool parseVideoKey(
@@ -435,7 +435,7 @@ namespace ValriNo
                             {
                                 for (int j = i + startExpr.Length; j < videoURL.Length; ++j)
                                 {
-                                    if ((j + finalExpr.Length) < videoURL.Length)
+                                    if ((j + finalExpr.Length) <= videoURL.Length)
                                     {
                                         if (videoURL.Substring(j, finalExpr.Length).Equals(finalExpr))
                                         {
@@ -472,8 +472,8 @@ namespace ValriNo
         }
 
         /// <summary>
-        /// Reads the bytes from startPos up to finalPos, not including finalPos. finalPos must be
-        /// less than the file length, so the last byte of the file can never be read.
+        /// Reads the bytes from startPos up to finalPos, not including finalPos. finalPos may be
+        /// at most the file length.
         /// </summary>
         static public bool getByteSequenceFromFile(
             string filePath,
@@ -495,7 +495,7 @@ namespace ValriNo
                 byteSeq = null;
                 FileStream fStream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read);
                 long fileLength = fStream.Length;
-                if ((startPos >= fileLength) || (finalPos >= fileLength))
+                if ((startPos >= fileLength) || (finalPos > fileLength))
                 {
                     fStream.Close();
                     return false;
@@ -688,15 +688,12 @@ namespace ValriNo
 
         /// <summary>
         /// Reads a size such as "1,5 Mb" as 1.5 × 1048576 = 1572864 bytes. A decimal comma is
-        /// turned into a point. Single-digit numbers do not match the pattern and leave the result
-        /// at 0. Units are case-sensitive; anything else is taken as bytes.
+        /// turned into a point. Units are case-sensitive; anything else is taken as bytes.
         /// </summary>
         public static double TotalBytes(string p)
         {
             double totalBytes = 0;
-            // The pattern can match an empty string at position 0. The match then succeeds with an
-            // empty group, and double.Parse throws.
-            var match = Regex.Match(p, @"(\d+,{0,1}\d+)*");
+            var match = Regex.Match(p, @"(\d+,{0,1}\d*)");
             if (match.Success)
             {
                 var ttl = match.Groups[1].ToString().Replace(",", ".");

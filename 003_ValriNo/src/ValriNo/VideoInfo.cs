@@ -89,8 +89,7 @@ namespace ValriNo
             {
                 var tmp = Uri.UnescapeDataString(match.Groups[1].ToString());
                 // Adds "http:" so that scheme-relative "//host/..." addresses become absolute.
-                // https addresses also get the prefix.
-                _thumbnailUrl = tmp.StartsWith("http:") ? tmp : "http:" + tmp;
+                _thumbnailUrl = tmp.StartsWith("http") ? tmp : "http:" + tmp;
             }
         }
 
