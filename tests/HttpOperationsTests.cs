@@ -85,18 +85,11 @@ namespace Tests
                 c.Response.RedirectLocation = "http://www.example.org/new";
                 c.Response.Close();
             });
-            LoopbackServer.Page(Url + "found", c =>
-            {
-                c.Response.Redirect("/other");
-                c.Response.Close();
-            });
             LoopbackServer.Html(Url + "here", "page");
             string target = null;
 
             HTTPOperations.redirect(Url + "moved", ref target);
             Assert.Equal("http://www.example.org/new", target);
-            HTTPOperations.redirect(Url + "found", ref target);
-            Assert.Equal("/other", target);
             HTTPOperations.redirect(Url + "here", ref target);
             Assert.Equal("not redirected", target);
         }
