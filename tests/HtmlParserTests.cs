@@ -104,11 +104,13 @@ namespace Tests
         {
             LoopbackServer.Html("http://www.example.org/plain", "<title>Plain</title>");
             LoopbackServer.Html("http://www.dailymotion.com/untitled", "<meta property=\"og:video\" content=\"http://www.dailymotion.com/x.mp4\">");
+            LoopbackServer.Html("http://www.example.org/gone", "<title>Post</title><a href=\"http://www.youtube.com/watch?v=gone\">x</a>");
 
             Assert.Equal((uint)HtmlParsingErrorCode.UnsupportedSite, Parse("http://www.example.org/plain", false).Error);
             Assert.Equal((uint)HtmlParsingErrorCode.ConnectionErrorUnderlin, Parse("http://www.dailymotion.com:" + LoopbackServer.ClosedPort() + "/", false).Error);
             Assert.Equal((uint)HtmlParsingErrorCode.ConnectionErrorUnderlin, Parse("http://www.dailymotion.com/missing", false).Error);
             Assert.Equal((uint)HtmlParsingErrorCode.ExpectedStringNotFound, Parse("http://www.dailymotion.com/untitled", false).Error);
+            Assert.Equal((uint)HtmlParsingErrorCode.UnknownParsingError, Parse("http://www.example.org/gone", false).Error);
 
             HttpGen.Instance().GlobalInfo.m_proxy = "http://localhost:" + LoopbackServer.ClosedPort();
             try

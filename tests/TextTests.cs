@@ -81,6 +81,7 @@ namespace Tests
             Assert.Equal("a b+Я", text);
             Assert.False(HexOperations.fromUTF8toString(null, ref text));
             Assert.Equal("a&b c", HexOperations.FromFacebookString("a\\u0026b%2520c"));
+            Assert.Equal("café", HexOperations.FromFacebookString("caf\\u00e9"));
             Assert.Equal("q=ABz", new PartialUtfUrlDecoder().Decode("q=\\x41\\x42z"));
             Assert.Equal("Ã©", Misc.ReEncode(Encoding.Latin1, Encoding.UTF8, "é"));
             Assert.Equal("%C0%41", Misc.EscapeByteArray(new byte[] { 0xC0, 0x41 }));

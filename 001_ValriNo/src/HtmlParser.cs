@@ -90,6 +90,8 @@ namespace ValriNo
             m_worker.DoWork += new DoWorkEventHandler(m_worker_DoOpen);
             m_worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(m_worker_OpenCompleted);
             m_worker.WorkerSupportsCancellation = true;
+            m_isCompleted = false;
+            alreadyTryCapture = false;
 
             m_worker.RunWorkerAsync(m_url);
         }
@@ -182,6 +184,14 @@ namespace ValriNo
             IFollower site = m_site as IFollower;
 
             FillVideoInfo(site.Links, ref m_info);
+            // A single followed link whose child parse failed gives no info.
+            if (m_info == null)
+            {
+                _errorMessage = "ProcessFollowSite: the followed link failed";
+                Logger.Warn(_errorMessage);
+                m_error = (uint)HtmlParsingErrorCode.UnknownParsingError;
+                return;
+            }
             m_info.m_title = site.Title;
             m_info.m_siteID = m_site.SiteID;
         }
@@ -645,10 +655,10 @@ namespace ValriNo
             // that order of precedence.
             CheckInternet();
             Uri uri = new Uri(url);
-            // Only opens a TCP connection to the target host and port to see whether it is
-            // reachable. A refused or unresolved host throws a SocketException, which DoOpen maps
-            // through ConnectionError.
-            new TcpClient(uri.Host, uri.Port);
+            // Only opens and closes a TCP connection to the target host and port to see whether
+            // it is reachable. A refused or unresolved host throws a SocketException, which DoOpen
+            // maps through ConnectionError.
+            new TcpClient(uri.Host, uri.Port).Close();
         }
 
         private static void CheckInternet()

@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 
 namespace ValriNo
 {
@@ -27,7 +28,10 @@ namespace ValriNo
 
         public static string FromFacebookString(string str)
         {
-            var tmp = str.Replace("\\u00", "%");
+            // Escapes of 0x80-0xFF are characters, not UTF-8 bytes, so they are turned into the
+            // character itself; the others become percent escapes.
+            var tmp = Regex.Replace(str, @"\\u00([89a-fA-F][0-9a-fA-F])", m => ((char)Convert.ToInt32(m.Groups[1].Value, 16)).ToString());
+            tmp = tmp.Replace("\\u00", "%");
             // Decoded twice because the text may be escaped two levels deep. A literal "%25" in
             // the result would be decoded a second time.
             tmp = Uri.UnescapeDataString(tmp);

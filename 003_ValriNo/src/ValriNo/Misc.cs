@@ -26,7 +26,13 @@ namespace ValriNo
                     case "Accept":
                         request.Accept = collection[key]; break;
                     case "Connection":
-                        request.Connection = collection[key]; break;
+                        // keep-alive and close go only through KeepAlive, which is true by
+                        // default.
+                        if (collection[key].Equals("close", StringComparison.OrdinalIgnoreCase))
+                            request.KeepAlive = false;
+                        else if (!collection[key].Equals("keep-alive", StringComparison.OrdinalIgnoreCase))
+                            request.Connection = collection[key];
+                        break;
                     case "Content-Length":
                         // long.Parse and DateTime.Parse throw on bad values, and the exception
                         // reaches the caller.
@@ -542,12 +548,18 @@ namespace ValriNo
             // The timeout is about 27.8 hours, in milliseconds.
             request.Timeout = 99999000;
             HttpWebResponse response = GlobalSettings.HttpGen.Instance().GetResponse(request);
-            Stream responseStream = response.GetResponseStream();
-            BinaryReader br = new BinaryReader(responseStream);
-            byteSeq = new byte[finalPos - startPos];
-            byteSeq = br.ReadBytes(finalPos - startPos);
-            response.Close();
-            br.Close();
+            try
+            {
+                Stream responseStream = response.GetResponseStream();
+                BinaryReader br = new BinaryReader(responseStream);
+                byteSeq = new byte[finalPos - startPos];
+                byteSeq = br.ReadBytes(finalPos - startPos);
+                br.Close();
+            }
+            finally
+            {
+                response.Close();
+            }
             if (byteSeq == null || byteSeq.Length <= 0)
             {
                 return false;
@@ -649,7 +661,10 @@ namespace ValriNo
                     {
                         if (dur.Substring(i, 4).Equals(" min"))
                         {
-                            seconds += Convert.ToInt64(dur.Substring(0, i)) * 60;
+                            long minutes;
+                            if (!long.TryParse(dur.Substring(0, i), out minutes))
+                                return false;
+                            seconds += minutes * 60;
 
                             for (int j = i + " min".Length; j < dur.Length; ++j)
                             {
