@@ -25,17 +25,17 @@ namespace AlvaLin
         public QualityInfo GetBestAudioQuality()
         {
             var max = 0;
-            QualityInfo m = null;
+            QualityInfo best = null;
             foreach (var info in _audioInfos)
             {
                 if (info.m_audio.Bitrate > max)
                 {
                     max = info.m_audio.Bitrate;
-                    m = info;
+                    best = info;
                 }
             }
 
-            return m;
+            return best;
         }
 
         public override string GetUrlType()

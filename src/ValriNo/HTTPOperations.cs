@@ -99,9 +99,9 @@ namespace ValriNo
             string htmlDoc = null;
             using (HttpWebResponse response = GlobalSettings.HttpGen.Instance().GetResponse(request))
             {
-                using (System.IO.StreamReader streamReader3 = new System.IO.StreamReader(response.GetResponseStream()))
+                using (System.IO.StreamReader streamReader = new System.IO.StreamReader(response.GetResponseStream()))
                 {
-                    htmlDoc = streamReader3.ReadToEnd();
+                    htmlDoc = streamReader.ReadToEnd();
                 }
             }
 
@@ -116,9 +116,9 @@ namespace ValriNo
             request.AllowAutoRedirect = false;
             using (HttpWebResponse response = GlobalSettings.HttpGen.Instance().GetResponse(request))
             {
-                using (System.IO.StreamReader streamReader3 = new System.IO.StreamReader(response.GetResponseStream()))
+                using (System.IO.StreamReader streamReader = new System.IO.StreamReader(response.GetResponseStream()))
                 {
-                    htmlDoc = streamReader3.ReadToEnd();
+                    htmlDoc = streamReader.ReadToEnd();
                     // The body is read before the status is checked; only the status and host
                     // decide success.
                     if (!(new Uri(realURL)).Host.Contains("youtube") && response.StatusCode == HttpStatusCode.Found)
