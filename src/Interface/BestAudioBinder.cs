@@ -6,8 +6,7 @@ namespace Interface
 {
     public class BestAudioBinder : IBinder
     {
-        private readonly Dictionary<QualityInfo, QualityInfo> _audioVideoPairs =
-            new Dictionary<QualityInfo, QualityInfo>();
+        private readonly Dictionary<QualityInfo, QualityInfo> _audioVideoPairs;
 
         public BestAudioBinder(YoutubeTrackInfo youtubeTrackInfo)
         {

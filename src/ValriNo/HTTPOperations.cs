@@ -123,7 +123,6 @@ namespace ValriNo
                     // decide success.
                     if (!(new Uri(realURL)).Host.Contains("youtube") && response.StatusCode == HttpStatusCode.Found)
                     {
-                        var location = response.Headers[HttpResponseHeader.Location];
                         success = true;
                     }
                 }
@@ -226,9 +225,7 @@ namespace ValriNo
                 response.StatusCode == HttpStatusCode.RedirectKeepVerb ||
                 response.StatusCode == HttpStatusCode.RedirectMethod ||
                 response.StatusCode == HttpStatusCode.SeeOther ||
-                response.StatusCode == HttpStatusCode.SeeOther ||
                 response.StatusCode == HttpStatusCode.UseProxy ||
-                response.StatusCode == HttpStatusCode.TemporaryRedirect ||
                 response.StatusCode == HttpStatusCode.TemporaryRedirect)
             {
                 // Throws when a 3xx response carries no Location header.

@@ -552,7 +552,6 @@ namespace ValriNo
             {
                 Stream responseStream = response.GetResponseStream();
                 BinaryReader br = new BinaryReader(responseStream);
-                byteSeq = new byte[finalPos - startPos];
                 byteSeq = br.ReadBytes(finalPos - startPos);
                 br.Close();
             }
