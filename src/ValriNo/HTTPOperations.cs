@@ -92,10 +92,10 @@ namespace ValriNo
         /// host without "youtube" in its name. If the tag is missing, realURL stays null when the
         /// request is created.
         /// </summary>
-        private static bool CheckCookieUrl(string p)
+        private static bool CheckCookieUrl(string url)
         {
             bool success = false;
-            HttpWebRequest request = GlobalSettings.HttpGen.Instance().CreateRequest(p);
+            HttpWebRequest request = GlobalSettings.HttpGen.Instance().CreateRequest(url);
             string htmlDoc = null;
             using (HttpWebResponse response = GlobalSettings.HttpGen.Instance().GetResponse(request))
             {

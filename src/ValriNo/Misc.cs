@@ -704,21 +704,21 @@ namespace ValriNo
         /// Reads a size such as "1,5 Mb" as 1.5 × 1048576 = 1572864 bytes. A decimal comma is
         /// turned into a point. Units are case-sensitive; anything else is taken as bytes.
         /// </summary>
-        public static double TotalBytes(string p)
+        public static double TotalBytes(string size)
         {
             double totalBytes = 0;
-            var match = Regex.Match(p, @"(\d+,{0,1}\d*)");
+            var match = Regex.Match(size, @"(\d+,{0,1}\d*)");
             if (match.Success)
             {
                 var ttl = match.Groups[1].ToString().Replace(",", ".");
                 totalBytes = double.Parse(ttl, CultureInfo.InvariantCulture);
             }
 
-            if (p.Contains("Mb"))
+            if (size.Contains("Mb"))
             {
                 totalBytes *= 1024 * 1024;
             }
-            else if (p.Contains("Kb"))
+            else if (size.Contains("Kb"))
             {
                 totalBytes *= 1024;
             }
